@@ -513,19 +513,19 @@ namespace EZXO
         public bool Connect()
         {
             int port = 0;
-            CY_CHIP_MODE chipMode = CY_CHIP_MODE.eUNKNOWN;
+            CY_CHIP_MODE chipMode = CY_CHIP_MODE.UNK;
             try
             {
                 if (!ComPortNum.IsEnabled)
                 {
                     chipMode = Cy_Util.GetCyMode(ref port);
-                    if (chipMode == CY_CHIP_MODE.eUNKNOWN)
+                    if (chipMode == CY_CHIP_MODE.UNK)
                     {
                         MessageBox.Show("Failed to auto detect Cypress device. Please use the device manager and manually check and enter COM Port number and reconnect,");
                         _cyApi = null;
                         return false;
                     }
-                    else if (chipMode == CY_CHIP_MODE.eI2c_SERIAL_MODE)
+                    else if (chipMode == CY_CHIP_MODE.SERIAL)
                     {
                         ComPort = port.ToString();
                         _cyApi = new CY_I2c();
