@@ -142,6 +142,7 @@ namespace EZXO
                             if (CoreSelectList.Count > 0)
                             {
                                 core = int.Parse(CoreSelectList[0]);
+                                _coreComboBox.SelectedIndex = 0;
                             }
                             else
                             {
@@ -182,6 +183,7 @@ namespace EZXO
                             if (CoreSelectList.Count > 0)
                             {
                                 core = int.Parse(CoreSelectList[0]);
+                                _coreComboBox.SelectedIndex = 0;
                             }
                             else
                             {
@@ -490,6 +492,7 @@ namespace EZXO
                         _outTextBlock.Text = "Disconnected";
                         _connectButton.Content = "Connect";
                         ComPortNum.Visibility = Visibility.Visible;
+                        ComPortNum.IsEnabled = true;
                         ComPortNumLabel.Visibility = Visibility.Visible;
                         _connectButton.Background = Brushes.Maroon;
                         _cyApi = null;
