@@ -277,9 +277,10 @@ namespace CommInterface.TotalPhase
                 return INVALID_HANDLE;
             if (_next >= _responses.Count)
                 return RESP_END;
-            length = _responses[_next++].Value.Length;
+            KeyValuePair<int, byte[]> response = _responses[_next++];
+            length = response.Value.Length;
             result = (int)PromiraStatus.PS_OK;
-            return _responses[_next - 1].Key;
+            return response.Key;
         }
 
         private static int CollectData(int collect, int expectedType, uint numBytes, byte[] data)
