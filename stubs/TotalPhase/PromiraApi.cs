@@ -104,6 +104,7 @@ namespace CommInterface.TotalPhase
         private static readonly List<KeyValuePair<int, byte[]>> _responses = new List<KeyValuePair<int, byte[]>>();
         private static int _collect, _next;
 
+        private static bool IsConn(int conn) { return _conn && conn == HANDLE; }
         private static bool IsChannel(int channel) { return _channel && channel == HANDLE; }
         private static bool IsQueue(int queue) { return _queue && queue == HANDLE; }
 
@@ -130,7 +131,7 @@ namespace CommInterface.TotalPhase
 
         public static int ps_app_disconnect(int conn)
         {
-            if (!_conn || conn != HANDLE)
+            if (!IsConn(conn))
                 return INVALID_HANDLE;
             _conn = _channel = _queue = false;
             return (int)PromiraStatus.PS_OK;
@@ -138,7 +139,7 @@ namespace CommInterface.TotalPhase
 
         public static int ps_channel_open(int conn)
         {
-            if (!_conn || conn != HANDLE)
+            if (!IsConn(conn))
                 return INVALID_HANDLE;
             _channel = true;
             return HANDLE;
@@ -199,7 +200,7 @@ namespace CommInterface.TotalPhase
 
         public static int ps_queue_create(int conn, int queueType)
         {
-            if (!_conn || conn != HANDLE)
+            if (!IsConn(conn))
                 return INVALID_HANDLE;
             _queue = true;
             _queued.Clear();
