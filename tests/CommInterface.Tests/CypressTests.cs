@@ -48,6 +48,21 @@ namespace CommInterface.Tests
         }
 
         [Fact]
+        public void SpiReadsMoreThanFourBytes()
+        {
+            IComm comm = new Cy_Spi();
+            Assert.True(comm.Connect(new DeviceConfiguration { ComPort = 3, SPIBitRateKhz = 1000, SPIReadOpcode = 0x0304 }));
+
+            byte[] value = { 1, 2, 3, 4, 5, 6, 7, 8 };
+            byte[] read = new byte[8];
+            Assert.True(comm.WriteReg(0x40, value));
+            Assert.True(comm.ReadReg(0x40, read, 8));
+            comm.Disconnect();
+
+            Assert.Equal(value, read);
+        }
+
+        [Fact]
         public void SpiConnectNeedsAPort()
         {
             Assert.False(new Cy_Spi().Connect(new DeviceConfiguration { ComPort = 0, SPIBitRateKhz = 1000 }));

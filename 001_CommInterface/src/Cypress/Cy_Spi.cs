@@ -64,7 +64,7 @@ namespace CommInterface.Cypress
         public bool ReadReg(uint regAddr, byte[] rdData, ushort numRdBytes)
         {
             List<byte> wrBuffer = new List<byte>();
-            byte[] dummyBytes = new byte[4];
+            byte[] dummyBytes = new byte[System.Math.Max(4, (int)numRdBytes)];
 
             wrBuffer.Add((byte)((_devConfig.SPIReadOpcode >> 8) & 0xFF));
             wrBuffer.Add((byte)((_devConfig.SPIReadOpcode) & 0xFF));

@@ -96,11 +96,14 @@ namespace CommInterface.Cypress
 
             uint clock = bitRateKhz * 1000;
 
-            // If setting the frequency fails, the port opened above stays open.
+            // If setting the frequency fails, the port opened above is closed.
             ret = CySetI2cFreq_VCP(CY_HANDLE, clock);
 
             if (ret != 0)
+            {
+                CyCloseVCP(CY_HANDLE);
                 return false;
+            }
 
             return true;
             
@@ -131,6 +134,7 @@ namespace CommInterface.Cypress
 
             if (ret != 0)
             {                
+                CyCloseVCP(CY_HANDLE);
                 return false;
             }
 

@@ -207,7 +207,10 @@ namespace CommInterface.Cypress
             ret = CySetI2cConfig(CY_HANDLE, ref i2cConfig);
 
             if (ret != 0)
+            {
+                CyClose(CY_HANDLE);
                 return false;
+            }
 
             return true;
             
@@ -241,6 +244,7 @@ namespace CommInterface.Cypress
 
             if (ret != 0)
             {                
+                CyClose(CY_HANDLE);
                 return false;
             }
 

@@ -42,8 +42,12 @@ namespace CommInterface.TotalPhase
             // The pullup resistors on the v1.02 hardware are enabled by default.
             int bitrate = AardvarkApi.aa_i2c_bitrate(AA_HANDLE, devConfig.BitRate);
             // The adapter returns the rate it actually set, so a rate it cannot hit exactly fails
-            // the connect.
-            if (bitrate != devConfig.BitRate) return false;
+            // the connect, and the handle is closed.
+            if (bitrate != devConfig.BitRate)
+            {
+                Disconnect();
+                return false;
+            }
 
             // Turn on power for the TES.
             AardvarkApi.aa_target_power(AA_HANDLE, (ushort)AardvarkTargetPowerFlags.AA_TARGET_POWER_BOTH);
@@ -98,6 +102,8 @@ namespace CommInterface.TotalPhase
             data.Add((byte)(0xff & regAddr));
 
             int count = AardvarkApi.aa_i2c_write_read(AA_HANDLE, I2C_ADDR, AardvarkI2cFlags.AA_I2C_NO_FLAGS, 4, data.ToArray(), ref numWritten, BUFFER_SIZE, readData, ref numRead);
+            if (count < 0 || numRead < numBytes)
+                return false;
             // Four bytes are always copied whatever numBytes says, so rdData must hold at least
             // four.
             Array.Copy(readData, 0, rdData, 0, 4);

@@ -48,7 +48,11 @@ namespace CommInterface.TotalPhase
             ip = ip.Trim('.');
 
             // Handles are copied to the static fields only after every open step has succeeded.
-            if (!DevOpen(ip, ref pm, ref conn, ref channel)) return false;
+            if (!DevOpen(ip, ref pm, ref conn, ref channel))
+            {
+                DevClose(pm, conn, channel);
+                return false;
+            }
             _channel = channel;
             _i2cAddr = devConfig.I2CAddress;
 
@@ -89,6 +93,7 @@ namespace CommInterface.TotalPhase
 
         public void Disconnect()
         {
+            Promact_isApi.ps_queue_destroy(_queue);
             DevClose(_pm, _conn, _channel);
         }
 
@@ -156,7 +161,7 @@ namespace CommInterface.TotalPhase
                 {
                     byte[] _buf = new byte[count];
                     type = Promact_isApi.ps_collect_i2c_read(collect, (ushort)count, (_buf), ref rdBytes);
-                    Array.Copy(_buf, 0, buf, 0, buf.Length);
+                    Array.Copy(_buf, 0, buf, 0, Math.Min(buf.Length, _buf.Length));
                 }
                 rdBytes = (UInt16)count;
             }
@@ -177,13 +182,13 @@ namespace CommInterface.TotalPhase
             // The address is written without a stop, so the queued read follows as a repeated
             // start.
             int ret = Promact_isApi.ps_i2c_write(_channel, _i2cAddr, PromiraI2cFlags.PS_I2C_NO_STOP, BUFFER_SIZE, data.ToArray(), ref _num);
+            if (ret != (int)PromiraStatus.PS_OK) return false;
 
             byte count = 0;
             ret = Promact_isApi.ps_queue_i2c_read(_queue, _i2cAddr, PromiraI2cFlags.PS_I2C_NO_FLAGS, numBytes);
             int collect = Promact_isApi.ps_queue_submit(_queue, _channel, 0, ref count);
 
-            DevCollect(collect, rdData, ref _num);
-            // Only the status from queuing the read decides the return value.
+            if (!DevCollect(collect, rdData, ref _num)) return false;
             if (ret != (int)PromiraStatus.PS_OK) return false;
             return true;
         }

@@ -52,7 +52,11 @@ namespace CommInterface.TotalPhase
 
             // Discovery works as in the I2C transport: the first device's unique ID is formatted
             // as its IPv4 address.
-            if (!DevOpen(ip, ref pm, ref conn, ref channel)) return false;
+            if (!DevOpen(ip, ref pm, ref conn, ref channel))
+            {
+                DevClose(pm, conn, channel);
+                return false;
+            }
             _channel = channel;
             _pm = pm;
             _conn = conn;
@@ -72,6 +76,7 @@ namespace CommInterface.TotalPhase
             if (bitrate != (long)devConfig.SPIBitRateKhz)
             {
                 System.Windows.MessageBox.Show(string.Format("The selected bitrate {0} is not supported by this device. Please select a different bitrate.", devConfig.SPIBitRateKhz));
+                DevClose(_pm, _conn, _channel);
                 return false;
             }
 
@@ -139,12 +144,14 @@ namespace CommInterface.TotalPhase
             // Write the data 
             bool ret = SPI_Write(data.ToArray());
             // Start processing the queue
-            Promact_isApi.ps_queue_submit(_queue,
+            int collect = Promact_isApi.ps_queue_submit(_queue,
                                         _channel,
                                         0,
                                         ref count);
-            // The submit result is not consulted; the value returned reflects only whether the
-            // write was queued.
+            // The write fails if it was not queued or its responses report an error.
+            UInt16 numRead = 0;
+            if (!DevCollect(collect, data_in, ref numRead))
+                return false;
             return ret;
         }
 
@@ -170,13 +177,19 @@ namespace CommInterface.TotalPhase
 
 
             // Sent the previous command to the Promira
-            Promact_isApi.ps_queue_submit(_queue,
+            int ret = Promact_isApi.ps_queue_submit(_queue,
                                             _channel,
                                             0,
                                             ref count);
+            if (!DevCollect(ret, data_in, ref numBytes))
+            {
+                rdData = new byte[4];
+                numBytes = 0;
+                return false;
+            }
 
-            // The read command was submitted without collecting its responses, and the next
-            // SPI_Write clears the queue before the dump.
+            // The read command's responses are collected above, and the next SPI_Write clears the
+            // queue before the dump.
             data.Clear();
 
             // Build the byte stream.
@@ -192,7 +205,7 @@ namespace CommInterface.TotalPhase
                 return false;
             }
             // Start processing the queue
-            int ret = Promact_isApi.ps_queue_submit(_queue, _channel, 0, ref count);
+            ret = Promact_isApi.ps_queue_submit(_queue, _channel, 0, ref count);
 
             // The submit result is the collect handle; a negative value makes DevCollect fail.
             if (!DevCollect(ret, data_in, ref numBytes))
