@@ -230,7 +230,10 @@ namespace EZXO
 
         private string GetFreqListFile(string path)
         {
-            // Returns the first file whose path contains the name, in directory listing order.
+            // Returns the first file whose path contains the name, in directory listing order, or
+            // an empty string when the folder is missing.
+            if (!Directory.Exists(path))
+                return string.Empty;
             string[] files = Directory.GetFiles(path);
             foreach (string name in files)
             {
@@ -467,11 +470,12 @@ namespace EZXO
                     //Verify connection
                     bool rtn = false;
                     // Reads the first 12 registers (addresses 0x00-0x2C). The connection counts as
-                    // verified if any of them is nonzero, and a failed read returns the 0xDEADBEEF
-                    // marker.
+                    // verified if any of them is nonzero. A failed read returns the 0xDEADBEEF
+                    // marker, which does not count.
                     for (uint index = 0x0; index < 0xC * 4; index += 4)
                     {
-                        if (Reg_Read(index) != 0)
+                        uint regVal = Reg_Read(index);
+                        if (regVal != 0 && regVal != 0xDEADBEEF)
                         {
                             rtn = true;
                             break;
@@ -495,6 +499,7 @@ namespace EZXO
                         ComPortNum.IsEnabled = true;
                         ComPortNumLabel.Visibility = Visibility.Visible;
                         _connectButton.Background = Brushes.Maroon;
+                        _cyApi.Disconnect();
                         _cyApi = null;
                     }
                 }
@@ -509,6 +514,7 @@ namespace EZXO
                 _outTextBlock.Text = "Disconnected";
                 _connectButton.Background = Brushes.Maroon;
                 _cyApi = null;
+                _isConnected = false;
             }
         }
 
@@ -728,9 +734,9 @@ namespace EZXO
         public void RegisterRead(uint regAddr, ref uint rdVal)
         {
             uint base_addr = 0x0;
-            // Uses the combo box text as the core number, and throws if it is empty or not
-            // numeric.
-            int core = int.Parse(_coreComboBox.Text);
+            // Uses the selected core, which is already the new one inside SelectionChanged, and
+            // throws if none is selected.
+            int core = int.Parse(_coreComboBox.SelectedItem.ToString());
             switch (core)
             {
                 case 0:
@@ -809,7 +815,7 @@ namespace EZXO
         public bool RegisterWrite(uint regAddr, uint payload)
         {
             uint base_addr = 0x0;
-            int core = int.Parse(_coreComboBox.Text);
+            int core = int.Parse(_coreComboBox.SelectedItem.ToString());
             switch (core)
             {
                 case 0:
@@ -1350,7 +1356,7 @@ namespace EZXO
                     syn3Cfg = syn3Cfg & syn3CfgReset;
                     lfInDivRatio = (int)(Math.Pow(2, 0));
                 }
-                else if (inputFreq > 100 && inputFreq < 200)
+                else if (inputFreq > 100 && inputFreq <= 200)
                 {
                     syn0Cfg = (syn0Cfg & syn0CfgReset) | 0x1;
                     syn1Cfg = (syn1Cfg & syn1CfgReset) | 0x1;
@@ -1429,6 +1435,7 @@ namespace EZXO
             uint Digital_AFC_Divider_MS_2bits = 0;
             uint divider = 0;
 
+            isFound = false;
             if (_freqListInfo.IsBlockFreq)
             {
                 List<FreqInfo> freqInfos = _blkFreqInfoByCore[core];
@@ -1438,9 +1445,10 @@ namespace EZXO
                     double lowFreq = info.FreqRange.LowFreq;
                     try
                     {
-                        // Takes the first matching entry. If nothing matches, every field stays 0.
+                        // Takes the first matching entry.
                         if ((hiFreq == 0 && outputFreq == lowFreq) || (outputFreq >= lowFreq && outputFreq <= hiFreq))
                         {
+                            isFound = true;
                             Conditional_Sampling_Enable = uint.Parse(info.Denominator);
                             Disable_CL_FF_Synch = uint.Parse(info.LC_AMP_SEL);
                             Digital_AFC_Divider_MS_2bits = uint.Parse(info.LC_CAP_TUNE);
@@ -1480,6 +1488,7 @@ namespace EZXO
                         // parsed user value.
                         if (freq == outputFreq)
                         {
+                            isFound = true;
                             Conditional_Sampling_Enable = uint.Parse(info.Denominator);
                             Disable_CL_FF_Synch = uint.Parse(info.LC_AMP_SEL);
                             Digital_AFC_Divider_MS_2bits = uint.Parse(info.LC_CAP_TUNE);
@@ -1505,6 +1514,12 @@ namespace EZXO
                 }
             }
 
+            if (!isFound)
+            {
+                MessageBox.Show(@"Output Frequency not within range. " + _rangeMsg);
+                return;
+            }
+
             // Splits divider into two 2-bit fields. For example, a denominator of 6 gives divider
             // 5, so the LS field is 1 and the MS field is 1.
             uint Digital_AFC_Divider_LS_3bits_BF = divider & 3;
@@ -1519,9 +1534,7 @@ namespace EZXO
                 afcCfg2Val |= Digital_AFC_Divider_LS_3bits << 21;
 
             // Frequency-control word: output frequency over one eighth of the reference times the
-            // output divider, multiplied by (divider + 1) and 2^32. With the output unmatched,
-            // divider is uint wraparound of 0 - 1, so divider + 1 wraps back to 0 and the word is
-            // 0.
+            // output divider, multiplied by (divider + 1) and 2^32.
             uint digAfcCfg2 = (uint)(Math.Round(outputFreq * 1e6 / FPLL_DIV1_postdiv / (inputFreq * 1e6 * clkOutDivVal) * (divider + 1) * Math.Pow(2, 32)));
 
             // Even cores own bits 8-11 of the shared CFG3 register and odd cores own bits 12-15.
@@ -1600,18 +1613,23 @@ namespace EZXO
             {
                 try
                 {
-                    // Decode appends to the per-core dictionaries without clearing them, so each
-                    // call adds duplicate entries.
+                    // Decode appends to the per-core dictionaries, so they are cleared first.
+                    _freqListByCore.Clear();
+                    _blkFreqInfoByCore.Clear();
                     FreqListInfo freqOpInfo = Decode(freqOpCodeFileName);
+                    _freqListInfo = freqOpInfo;
                     OutputFreqListMhz.Clear();
                     foreach (FreqInfo info in freqOpInfo.FreqOpCodeList)
                     {
-                        OutputFreqListMhz.Add(info.FreqMHz);
+                        if (info.CoreNumber.ToString() == _coreComboBox.Text)
+                            OutputFreqListMhz.Add(info.FreqMHz);
                     }
                     _outputFreqMhzComboBox.GetBindingExpression(ComboBox.ItemsSourceProperty).UpdateTarget();
                 }
                 catch
                 {
+                    MessageBox.Show("Error in file " + freqOpCodeFileName);
+                    return;
                 }
             }
             else
